@@ -420,6 +420,20 @@ public partial class InstrumentListener : IDisposable{
 	  private ErrorReportedDelegate errorDelegate ;
 	  private unsafe NativeInstrumentListener* listener ;
 	  // ------------------------------
+	  public unsafe InstrumentListener ()
+	  {
+	    statusDelegate = new StatusUpdatedDelegate (onStatusUpdated) ;
+	    errorDelegate = new ErrorReportedDelegate (onErrorReported) ;
+	    listener = Module1.NativeMethods.NativeInstrumentListener_new (Marshal.GetFunctionPointerForDelegate (statusDelegate),
+	      Marshal.GetFunctionPointerForDelegate (errorDelegate)) ;
+	  }
+	  // ------------------------------
+	  private unsafe void XDispose ()
+	  {
+	    Module1.NativeMethods.NativeInstrumentListener_delete (listener) ;
+	    listener = null ;
+	  }
+	  // ------------------------------
 	  protected virtual void onStatusUpdated ()
 	  {
 	  }
@@ -504,6 +518,15 @@ namespace DorraRia
 
 	public partial class MRAValve : USBSerialDevice
 	{
+		public unsafe MRAValve()
+		{
+			this.usbDevice = (ObrinixCommon.USBSerialDevice*)Module1.NativeMethods.MRAValve_new();
+		}
+		private unsafe void XDispose()
+		{
+			Module1.NativeMethods.MRAValve_delete((ObrinixCMS.MRAValve*)this.usbDevice);
+			this.usbDevice = null;
+		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool turnOn()
 		{
@@ -558,6 +581,15 @@ namespace DorraRia
 
 	public partial class SimulatedInstrument : Instrument
 	{
+		public unsafe SimulatedInstrument()
+		{
+			this.instrument = (ObrinixCMS.Instrument*)Module1.NativeMethods.SimulatedInstrument_new();
+		}
+		private unsafe void XDispose()
+		{
+			Module1.NativeMethods.SimulatedInstrument_delete((ObrinixCMS.SimulatedInstrument*)this.instrument);
+			this.instrument = null;
+		}
 		/// <summary>
 		/// setHardwareType and setSimulatedHardwareType call the same native method.
 		/// </summary>

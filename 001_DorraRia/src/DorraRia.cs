@@ -1,5 +1,6 @@
 namespace DorraRia {
 	using System ;
+	using System.Runtime.InteropServices ;
 
 	public partial class AcquisitionListener : IDisposable
 	{
@@ -43,6 +44,23 @@ namespace DorraRia {
 	  private AcquisitionFinishedDelegate finishedDelegate ;
 	  // ------------------------------
 	  private unsafe NativeAcquisitionListener* listener ;
+	  // ------------------------------
+	  public unsafe AcquisitionListener ()
+	  {
+	    readyDelegate = new AcquisitionReadyDelegate (onAcquisitionReady) ;
+	    startedDelegate = new AcquisitionStartedDelegate (onAcquisitionStarted) ;
+	    scanDelegate = new ScanCompletedDelegate (onScanCompleted) ;
+	    finishedDelegate = new AcquisitionFinishedDelegate (onAcquisitionFinished) ;
+	    listener = Module1.NativeMethods.NativeAcquisitionListener_new (Marshal.GetFunctionPointerForDelegate (readyDelegate),
+	      Marshal.GetFunctionPointerForDelegate (startedDelegate), Marshal.GetFunctionPointerForDelegate (scanDelegate),
+	      Marshal.GetFunctionPointerForDelegate (finishedDelegate)) ;
+	  }
+	  // ------------------------------
+	  private unsafe void XDispose ()
+	  {
+	    Module1.NativeMethods.NativeAcquisitionListener_delete (listener) ;
+	    listener = null ;
+	  }
 	  // ------------------------------
 	  protected virtual void onAcquisitionReady ()
 	  {

@@ -10,6 +10,11 @@ namespace SolviVio
 	{
 		private unsafe IxdeNex.DataReader* reader;
 
+		public unsafe DataReader(string path)
+		{
+			this.reader = NativeMethods.DataReader_new(path);
+		}
+
 		private unsafe void DeleteReader()
 		{
 			// Copying to a local first keeps the null test and the delete on the same value.

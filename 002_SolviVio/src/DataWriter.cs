@@ -7,6 +7,9 @@ namespace SolviVio {
     /// </summary>
     public class DataWriter : IDisposable {
         private unsafe IxdeNex.DataWriter* writer;
+        public unsafe DataWriter(string path) {
+            this.writer = NativeMethods.DataWriter_new(path);
+        }
         private unsafe void DeleteWriter() {
             IxdeNex.DataWriter* ptr = this.writer;
             if (ptr != null) {
