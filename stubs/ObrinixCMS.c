@@ -46,6 +46,7 @@ typedef struct Listener {
 
 typedef struct USBSerialDevice { int port, connected; } USBSerialDevice;
 
+static struct { Instrument *I; int state, last, run, out[4]; pthread_t thread; } C;
 static pthread_mutex_t M = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 static Listener **L;
 static int nl, serials, ports = 2;
@@ -76,6 +77,113 @@ Instrument *SimulatedInstrument_new(void)
 }
 
 void SimulatedInstrument_delete(Instrument *I) { free(I); }
+void SimulatedInstrument_setHardwareType(Instrument *I, int v) { if (I && v >= 0 && v < 7) I->hw = v; }
+int SimulatedInstrument_getHardwareType(Instrument *I) { return I ? I->hw : 0; }
+void SimulatedInstrument_setSourceType(Instrument *I, int v) { if (I && v >= 0 && v < 6) I->src = v; }
+int SimulatedInstrument_getSourceType(Instrument *I) { return I ? I->src : 0; }
+void SimulatedInstrument_setLicensedUpgrade(Instrument *I, int u, int v) { if (I && u >= 0 && u < 7) I->lic[u] = v; }
+int SimulatedInstrument_getLicensedUpgrade(Instrument *I, int u) { return I && u >= 0 && u < 7 && I->lic[u]; }
+void SimulatedInstrument_setCommOK(Instrument *I, int v) { if (I) I->comm = v; }
+int SimulatedInstrument_getCommOK(Instrument *I) { return I && I->comm; }
+void SimulatedInstrument_setSafetySwitch(Instrument *I, int v) { if (I) I->safety = v; }
+int SimulatedInstrument_getSafetySwitch(Instrument *I) { return I && I->safety; }
+void SimulatedInstrument_setFiaSignal(Instrument *I, int v) { if (I) I->fia = v; }
+int SimulatedInstrument_getFiaSignal(Instrument *I) { return I && I->fia; }
+void SimulatedInstrument_setDigitalInput(Instrument *I, int i, int v) { if (I && i >= 1 && i <= 4) I->din[i - 1] = v; }
+void SimulatedInstrument_forceScanFailure(Instrument *I) { if (I) I->fail = 1; }
+
+/* the controller state an instrument is in: vented while no controller runs it */
+static int state(Instrument *I) { return I == C.I ? C.state : VENTED; }
+
+void Instrument_setInstrumentSwitchOn(Instrument *I, int id, int v) { if (I && id >= 0 && id < 10) I->sw[id] = v; }
+
+int Instrument_getBinaryReadback(Instrument *I, int id)
+{
+	if (!I || id < 0 || id > 23) return 0;
+	int s = state(I), v[12] = { I->comm, 1, s >= PUMPING_DOWN, s >= STANDBY, I->safety, I->fia, I->din[0], I->din[1],
+		I->din[2], I->din[3], s >= PUMPING_DOWN, s == OPERATE };
+	return id < 12 ? v[id] != 0 : id < 22 ? I->sw[id - 12] != 0 : I->comm != 0;
+}
+
+#define TUNE_ID (I && id >= 0 && id < NTUNE)
+void Instrument_setTuneParameter(Instrument *I, int id, double v)
+{
+	if (TUNE_ID) { I->tune[id] = fmin(fmax(v, TD[id][1]), TD[id][2]); I->changed = 1; }
+}
+double Instrument_getTuneParameter(Instrument *I, int id) { return TUNE_ID ? I->tune[id] : 0; }
+double Instrument_getTuneParameterUserMin(Instrument *I, int id) { return TUNE_ID ? TD[id][1] : 0; }
+double Instrument_getTuneParameterUserMax(Instrument *I, int id) { return TUNE_ID ? TD[id][2] : 0; }
+double Instrument_getSourceGasTemperatureUserMax(Instrument *I, int t) { return I && t >= 0 && t < 6 ? GAS_MAX[t] : 0; }
+
+/* pressure and turbo speed follow the vacuum; a temperature its set point while its heater is on (else 25),
+   another readback with a tune parameter of its name its set point while operating */
+double Instrument_getNumberReadback(Instrument *I, int id)
+{
+	if (!I || id < 0 || id > 17) return 0;
+	int s = state(I), t = RB_TUNE[id];
+	if (id < 2) return id ? 100.0 * (s >= PUMPING_DOWN) : s >= STANDBY ? 1e-5 : s == PUMPING_DOWN ? 1e-2 : 1000;
+	if (id < 5) return I->sw[id + 2] ? I->tune[t] : 25;
+	return t >= 0 && s == OPERATE ? I->tune[t] : 0;
+}
+
+/* line 0 reads the FIA signal, lines 1-4 the digital inputs: 5 V when on */
+double Instrument_readAnalogInput(Instrument *I, int line)
+{
+	return !I || line < 0 || line > 4 ? 0 : 5.0 * ((line ? I->din[line - 1] : I->fia) != 0);
+}
+
+char16_t *Instrument_getFirmwareVersion(Instrument *I) { return utf16(I ? "2.1.0" : "", 0); }
+
+char16_t *Instrument_getSerialNumber(Instrument *I)
+{
+	char b[16] = "";
+	if (I) snprintf(b, sizeof b, "SIM%04d", I->serial);
+	return utf16(b, 0);
+}
+
+double Instrument_getMinMass(Instrument *I) { return I ? HW[I->hw][0] : 0; }
+double Instrument_getMaxMass(Instrument *I) { return I ? HW[I->hw][1] : 0; }
+double Instrument_getMinInstrumentMass(Instrument *I) { return I ? HW[I->hw][2] : 0; }
+double Instrument_getMaxInstrumentMass(Instrument *I) { return I ? HW[I->hw][3] : 0; }
+double Instrument_getMaxScanSpeed(Instrument *I) { return I ? HW[I->hw][4] : 0; }
+int Instrument_getHardwareType(Instrument *I) { return I ? I->hw : 0; }
+int Instrument_getSourceType(Instrument *I) { return I ? I->src : 0; }
+int Instrument_getPumpDownRemainingSeconds(Instrument *I) { return I && I->pumpEnd > now() ? ceil(I->pumpEnd - now()) : 0; }
+void Instrument_ignoreRemainingPumpDownTime(Instrument *I) { if (I) I->pumpEnd = 0; }
+
+/* the ion source optimization (the source's tune parameters) or the other tune parameters as XML */
+static void xml(char *b, const double *v, int ionSource)
+{
+	b += sprintf(b, "<%s", ionSource ? "ionSourceOptimization" : "tuneParameters");
+	for (int i = ionSource ? 0 : 6; i < (ionSource ? 6 : NTUNE); i++) b += sprintf(b, " %s=\"%g\"", TUNE[i], v[i]);
+	strcpy(b, "/>");
+}
+
+static char16_t *defaultXML(Instrument *I, int esi, int negative, int ionSource)
+{
+	char b[1024] = "";
+	double v[NTUNE];
+	defaults(v, esi, negative);
+	if (I) xml(b, v, ionSource);
+	return utf16(b, 0);
+}
+
+char16_t *Instrument_getDefaultTuneParameters(Instrument *I, int esi, int negative) { return defaultXML(I, esi, negative, 0); }
+char16_t *Instrument_getDefaultIonSourceOptimization(Instrument *I, int esi, int negative) { return defaultXML(I, esi, negative, 1); }
+
+/* heaters 0-2: capillary, source gas, transfer line */
+int Instrument_isHeaterTemperatureEquilibrated(Instrument *I, int h)
+{
+	return I && h >= 0 && h < 3 && I->sw[h + 4] && Instrument_getNumberReadback(I, h + 2) == I->tune[h ? h + 1 : 0];
+}
+
+int Instrument_isHeaterTemperatureWithinMaximum(Instrument *I, int h)
+{
+	int t = h ? h + 1 : 0;
+	return I && h >= 0 && h < 3 && I->tune[t] <= (h == 1 ? GAS_MAX[I->src] : TD[t][2]);
+}
+
+int Instrument_isLicensedUpgrade(Instrument *I, int u) { return SimulatedInstrument_getLicensedUpgrade(I, u); }
 
 static Listener *enlist(Listener l)
 {
