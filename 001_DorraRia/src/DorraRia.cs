@@ -139,6 +139,9 @@ namespace DorraRia {
 	    return Module1.NativeMethods.AcquisitionManager_getMaxSIMDwellTime();
 	  }
 	  // ------------------------------
+	  public static ErrorCode start (string method, string folder, string name)
+	  { return (ErrorCode) Module1.NativeMethods.AcquisitionManager_start(method, folder, name) ; }
+	  // ------------------------------
 	  public static ErrorCode stop () {
 	    // The native result code is cast to ErrorCode without a check, so an unlisted code still
 	    // comes back as a number.
