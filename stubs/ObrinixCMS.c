@@ -227,9 +227,7 @@ void NativeAcquisitionListener_delete(Listener *p) { NativeInstrumentListener_de
 USBSerialDevice *MRAValve_new(void)
 {
 	USBSerialDevice *d = malloc(sizeof *d);
-	pthread_mutex_lock(&M);
 	*d = (USBSerialDevice) { ++ports, 1 };
-	pthread_mutex_unlock(&M);
 	return d;
 }
 
@@ -327,13 +325,6 @@ static void putAll(const char *name, const char *text, const char *mode)
 	for (int i = 0; i < A.sources * A.nm; i++) put(dataSet(d, i), name, text, mode);
 }
 
-static void logLine(double t, const char *what)
-{
-	char b[128];
-	snprintf(b, sizeof b, "%.3f %s\n", t, what);
-	putAll("log", b, "a");
-}
-
 static void newSegment(double t)
 {
 	char b[1024], name[32];
@@ -366,7 +357,6 @@ static void scan(void)
 	if (C.I->fail) {
 		C.I->fail = 0;
 		NOTIFY(error, ERR_SCAN_FAILED, 1);
-		logLine(rt, "scan failed");
 		return;
 	}
 	if (C.I->changed) { C.I->changed = 0; newSegment(rt); }
@@ -389,7 +379,6 @@ static void scan(void)
 static void finish(void)
 {
 	if (!A.run) return;
-	logLine(A.t, "finished");
 	A.run = A.finalize = A.stop = A.pause = 0;
 	NOTIFY(finished);
 }
@@ -579,10 +568,9 @@ int AcquisitionManager_start(const char16_t *method, const char16_t *folder, con
 			snprintf(index, sizeof index, "%d\n", i % nm);
 			const char *items[][2] = { { "method.xml", x }, { "date", date }, { "software", VERSION },
 				{ "firmware", FIRMWARE }, { "hardware", HW_NAME[C.I->hw] }, { "instrument", serial(id, C.I) },
-				{ "centroid", s->sim ? "1" : "0" }, { "masses", masses }, { "scanmode", index }, { "spectra", "" },
-				{ "log", "0.000 started\n" } };
+				{ "centroid", s->sim ? "1" : "0" }, { "masses", masses }, { "scanmode", index }, { "spectra", "" } };
 			mkdirs(dataSet(d, i));
-			for (int k = 0; k < 11; k++) put(d, items[k][0], items[k][1], "w");
+			for (int k = 0; k < 10; k++) put(d, items[k][0], items[k][1], "w");
 		}
 		newSegment(0);
 		channels(x);
