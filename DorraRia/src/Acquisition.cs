@@ -187,11 +187,9 @@ namespace DorraRia {
 	  // ------------------------------
 	    public unsafe static string getCurrentName(int ionSourceIndex, int scanModeIndex)  {
 	        // The native string is copied into a managed string and the pointer is not freed here.
-	        char* nativeString = Module1.NativeMethods.AcquisitionManager_getCurrentName(ionSourceIndex, scanModeIndex) ;
 	        // new string(char*) reads up to the first null character, so the native text must be
 	        // null terminated.
-	        string s = new string(nativeString) ;
-	        return s ;
+	        return new string(Module1.NativeMethods.AcquisitionManager_getCurrentName(ionSourceIndex, scanModeIndex)) ;
 	    }
 	    // ------------------------------
 	    public static String getCurrentName (int ionSourceIndex) {
@@ -202,9 +200,7 @@ namespace DorraRia {
 	  public unsafe static string getCurrentFolder ()
 	  {
 	    // Like getCurrentName, the pointer is copied and not freed here.
-	    char *nativeString = Module1.NativeMethods.AcquisitionManager_getCurrentFolder() ;
-	    string s = new string (nativeString) ;
-	    return s ;
+	    return new string (Module1.NativeMethods.AcquisitionManager_getCurrentFolder()) ;
 	  }
 	  // ------------------------------
 	  public static int getMaxNumScans () {

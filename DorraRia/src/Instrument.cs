@@ -357,7 +357,7 @@ public class InstrumentController {
 	    string s = new String(nativeString);
 	    // Freed only after the copy above, because the managed string must hold the text before
 	    // the buffer goes.
-	    Module1.free((void*) nativeString) ;
+	    Module1.free(nativeString) ;
 	    return s ;
 	  }
 	  // ------------------------------
@@ -367,7 +367,7 @@ public class InstrumentController {
 	    char* nativeString = Module1.NativeMethods.InstrumentController_getTuneParameters() ;
 	    string s = new String(nativeString) ;
 	    // Without this free, every call would leave a native buffer allocated.
-	    Module1.free((void*) nativeString) ;
+	    Module1.free(nativeString) ;
 	    return s ;
 	  }
 	  // ------------------------------
@@ -494,13 +494,11 @@ namespace DorraRia
 		}
 		public unsafe bool isConnected()
 		{
-			bool result = Module1.NativeMethods.USBSerialDevice_isConnected( this.usbDevice);
-			return result;
+			return Module1.NativeMethods.USBSerialDevice_isConnected( this.usbDevice);
 		}
 		public unsafe int getCOMPort()
 		{
-			int result = Module1.NativeMethods.USBSerialDevice_getCOMPort(this.usbDevice);
-			return result;
+			return Module1.NativeMethods.USBSerialDevice_getCOMPort(this.usbDevice);
 		}
 		/// <summary>
 		/// Protected so MRAValve can cast it to the valve's native type.
@@ -532,21 +530,18 @@ namespace DorraRia
 		{
 			// The stored device pointer is cast to the valve type; the result reports whether the
 			// native call succeeded.
-			bool result = Module1.NativeMethods.MRAValve_turnOn( (ObrinixCMS.MRAValve*)this.usbDevice);
-			return result;
+			return Module1.NativeMethods.MRAValve_turnOn( (ObrinixCMS.MRAValve*)this.usbDevice);
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool turnOff()
 		{
-			bool result = Module1.NativeMethods.MRAValve_turnOff( (ObrinixCMS.MRAValve*)this.usbDevice);
-			return result;
+			return Module1.NativeMethods.MRAValve_turnOff( (ObrinixCMS.MRAValve*)this.usbDevice);
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool setSplitFactor(int factor)
 		{
 			// The factor goes to the device as given, with no range check here.
-			bool result = Module1.NativeMethods.MRAValve_setSplitFactor( (ObrinixCMS.MRAValve*)this.usbDevice, factor);
-			return result;
+			return Module1.NativeMethods.MRAValve_setSplitFactor( (ObrinixCMS.MRAValve*)this.usbDevice, factor);
 		}
 		/// <summary>
 		/// Lets the catch and finally blocks here see corrupted state exceptions from native
@@ -608,8 +603,7 @@ namespace DorraRia
 		public unsafe Instrument.HardwareType getSimulatedHardwareType()
 		{
 			// Reads the type that was set on the simulation, cast back to the managed enum.
-			Instrument.HardwareType result = (Instrument.HardwareType)Module1.NativeMethods.SimulatedInstrument_getHardwareType((ObrinixCMS.SimulatedInstrument*)this.instrument);
-			return result;
+			return (Instrument.HardwareType)Module1.NativeMethods.SimulatedInstrument_getHardwareType((ObrinixCMS.SimulatedInstrument*)this.instrument);
 		}
 		public unsafe void setSimulatedSourceType(Instrument.SourceType srcType)
 		{
@@ -617,8 +611,7 @@ namespace DorraRia
 		}
 		public unsafe Instrument.SourceType getSimulatedSourceType()
 		{
-			Instrument.SourceType result = (Instrument.SourceType)Module1.NativeMethods.SimulatedInstrument_getSourceType((ObrinixCMS.SimulatedInstrument*)this.instrument);
-			return result;
+			return (Instrument.SourceType)Module1.NativeMethods.SimulatedInstrument_getSourceType((ObrinixCMS.SimulatedInstrument*)this.instrument);
 		}
 		public unsafe void setSimulatedLicensedUpgrade(Instrument.LicensableUpgrade upgrade, [MarshalAs(UnmanagedType.U1)] bool value)
 		{
@@ -627,8 +620,7 @@ namespace DorraRia
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool getSimulatedLicensedUpgrade(Instrument.LicensableUpgrade upgrade)
 		{
-			bool result = Module1.NativeMethods.SimulatedInstrument_getLicensedUpgrade((ObrinixCMS.SimulatedInstrument*)this.instrument, (ObrinixCMS.LicensableUpgrade) upgrade);
-			return result;
+			return Module1.NativeMethods.SimulatedInstrument_getLicensedUpgrade((ObrinixCMS.SimulatedInstrument*)this.instrument, (ObrinixCMS.LicensableUpgrade) upgrade);
 		}
 		public unsafe void setCommOK([MarshalAs(UnmanagedType.U1)] bool value)
 		{
@@ -637,8 +629,7 @@ namespace DorraRia
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool getCommOK()
 		{
-			bool result = Module1.NativeMethods.SimulatedInstrument_getCommOK( (ObrinixCMS.SimulatedInstrument*)this.instrument);
-			return result;
+			return Module1.NativeMethods.SimulatedInstrument_getCommOK( (ObrinixCMS.SimulatedInstrument*)this.instrument);
 		}
 		public unsafe void setSafetySwitch([MarshalAs(UnmanagedType.U1)] bool value)
 		{
@@ -647,8 +638,7 @@ namespace DorraRia
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool getSafetySwitch()
 		{
-			bool result = Module1.NativeMethods.SimulatedInstrument_getSafetySwitch( (ObrinixCMS.SimulatedInstrument*)this.instrument);
-			return result;
+			return Module1.NativeMethods.SimulatedInstrument_getSafetySwitch( (ObrinixCMS.SimulatedInstrument*)this.instrument);
 		}
 		public unsafe void setFiaSignal([MarshalAs(UnmanagedType.U1)] bool value)
 		{
@@ -657,8 +647,7 @@ namespace DorraRia
 		[return: MarshalAs(UnmanagedType.U1)]
 		public  unsafe bool getFiaSignal()
 		{
-			bool result = Module1.NativeMethods.SimulatedInstrument_getFiaSignal( (ObrinixCMS.SimulatedInstrument*)this.instrument);
-			return result;
+			return Module1.NativeMethods.SimulatedInstrument_getFiaSignal( (ObrinixCMS.SimulatedInstrument*)this.instrument);
 		}
 		public unsafe void setDigitalInput(int index, [MarshalAs(UnmanagedType.U1)] bool value)
 		{
