@@ -17,13 +17,11 @@ namespace SolviVio
 
 		private unsafe void DeleteReader()
 		{
-			// Copying to a local first keeps the null test and the delete on the same value.
-			IxdeNex.DataReader* ptr = this.reader;
-			if (ptr != null)
+			if (this.reader != null)
 			{
 				// The second argument is passed as 1 on every delete; keep it unless the native
 				// contract changes.
-				NativeMethods.DataReader_delete(ptr, 1u);
+				NativeMethods.DataReader_delete(this.reader, 1u);
 				// Clearing the field makes a second Dispose a no-op instead of a double delete.
 				this.reader = null;
 			}
@@ -212,8 +210,7 @@ namespace SolviVio
 
 		public void Dispose()
 		{
-			bool disposing = true;
-			this.Dispose(disposing);
+			this.Dispose(true);
 			// Suppressing finalization is harmless here, since no finalizer is declared.
 			GC.SuppressFinalize(this);
 		}

@@ -11,9 +11,8 @@ namespace SolviVio {
             this.writer = NativeMethods.DataWriter_new(path);
         }
         private unsafe void DeleteWriter() {
-            IxdeNex.DataWriter* ptr = this.writer;
-            if (ptr != null) {
-                NativeMethods.DataWriter_delete(ptr, 1U);
+            if (this.writer != null) {
+                NativeMethods.DataWriter_delete(this.writer, 1U);
                 // Nulling the field keeps repeated Dispose calls from deleting twice.
                 this.writer = null;
             }
@@ -36,8 +35,7 @@ namespace SolviVio {
             }
         }
         public void Dispose() {
-            bool disposing = true;
-            this.Dispose(disposing);
+            this.Dispose(true);
             GC.SuppressFinalize(this);
         }
     }
